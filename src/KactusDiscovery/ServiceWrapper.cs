@@ -2,8 +2,8 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a channel of contract T to the application server: valueA is its host name and
-    /// valueB its port; the service listens at net.tcp://host:port/{contract name}.
+    /// Opens a channel of contract T to the application server, which listens at
+    /// net.tcp://host:port/{contract name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
