@@ -93,9 +93,9 @@ namespace KNmNcrteBD
             }
             catch (TimeoutException ex)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                object AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdates == null) { return DBNull.Value; } else { return AS_ApplyUpdates; };
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -526,12 +526,9 @@ namespace KNmNcrteBD
             }
             catch (TimeoutException ex)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                object[] aDataIN = (object[])pDataIN;
-                object[] aDataOUT;
-                int EjecutarSQL = com.EjecutarSQL(aDataIN, out aDataOUT, out pStError);
-                pDataOUT = aDataOUT;
-                return EjecutarSQL;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

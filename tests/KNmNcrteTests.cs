@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using AppServer;
 using KNmNcrteBD;
 using Xunit;
@@ -68,6 +71,22 @@ public class KNmNcrteTests : IDisposable
         host = KNmNcrteService.Start(port);
     }
 
+    /// <summary>
+    /// Keeps the stand-in's database busy for a second while call runs with a short timeout, so
+    /// the call times out before the server has done its work, and the server does it later.
+    /// </summary>
+    void TimesOutWhileServerBusy(Action call)
+    {
+        var db = typeof(KNmNcrteService).GetField("db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        var channel = (IContextChannel)typeof(KNmNcrte).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+        channel.OperationTimeout = TimeSpan.FromMilliseconds(300);
+        var locked = new ManualResetEventSlim();
+        var busy = Task.Run(() => { lock (db) { locked.Set(); Thread.Sleep(1000); } });
+        locked.Wait();
+        Assert.Contains("tiempo de inactividad", Assert.Throws<COMException>(call).Message);
+        busy.Wait();
+    }
+
     string Printed(Action call)
     {
         var printed = new StringWriter();
@@ -118,6 +137,8 @@ public class KNmNcrteTests : IDisposable
         Assert.Equal("1|Ana\n2|Luis", Records("cambios", "", DBNull.Value));
         Assert.Contains("3 values", (string)server.AS_ApplyUpdates("cambios", "3|Eva|sobra", -1, out errors, ref owner));
         Assert.Equal(1, errors);
+        TimesOutWhileServerBusy(() => server.AS_ApplyUpdates("cambios", "4|Eva", -1, out errors, ref owner));
+        Assert.Equal("1|Ana\n2|Luis\n4|Eva", Records("cambios", "", DBNull.Value));
     }
 
     [Fact]
@@ -192,6 +213,8 @@ public class KNmNcrteTests : IDisposable
         Assert.Equal(new object[] { "1|Ana" }, Sql("SELECT * FROM consulta WHERE b = ?", "Ana"));
         Assert.Equal(1, server.EjecutarSQL(new object[] { "SELEC nada" }, out dataOut, out error));
         Assert.Contains("syntax error", error);
+        TimesOutWhileServerBusy(() => server.EjecutarSQL(new object[] { "INSERT INTO consulta VALUES ('3', 'Eva')" }, out dataOut, out error));
+        Assert.Equal(new object[] { "3|Eva" }, Sql("SELECT * FROM consulta WHERE b = ?", "Eva"));
     }
 
     [Fact]
@@ -201,6 +224,9 @@ public class KNmNcrteTests : IDisposable
         RestartServer();
         Assert.Equal("1|Ana\n2|Luis", Records("recuperar", "", DBNull.Value));
         RestartServer();
+        // Under Mono the lost connection shows as a timeout: the statement is not sent again,
+        // but the next one runs on the new session.
+        Assert.Throws<COMException>(() => Sql("SELECT * FROM recuperar WHERE a = ?", "2"));
         Assert.Equal(new object[] { "2|Luis" }, Sql("SELECT * FROM recuperar WHERE a = ?", "2"));
         Assert.Equal(1, Login(""));
         RestartServer();
