@@ -25,8 +25,7 @@ namespace KNmNcrteBD
         String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         
         /// <summary>
-        /// Replaced by every Set_Appserver call; the previous channel is dropped without being
-        /// closed.
+        /// Replaced by every Set_Appserver call, which aborts the previous channel.
         /// </summary>
         private IKNmNcrteWCF com;
         /// <summary>
@@ -50,9 +49,9 @@ namespace KNmNcrteBD
             // Reconnect uses the address values stored by the last Set_Appserver call, so
             // Set_Appserver must have run at least once before any retry path can work.
             Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 aborts the reconnect with the server's error text; any other
-            // value, including the 0 that ProgramLogin returns on communication or timeout errors,
-            // lets the caller go on and retry the call.
+            // A login result of 1, which ProgramLogin also returns on communication or timeout
+            // errors, aborts the reconnect with the error text; any other value lets the caller
+            // go on and retry the call.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new COMException(g_Txterror); }
         }
 
@@ -60,6 +59,7 @@ namespace KNmNcrteBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) { ((IClientChannel)com).Abort(); }
             // The service contract requires a session, so a new channel starts a new server
             // session that needs ProgramLogin before data calls.
             var serviceWrapper = new ServiceWrapper<IKNmNcrteWCF>(valueA, valueB);
@@ -319,17 +319,17 @@ namespace KNmNcrteBD
             }
             catch (CommunicationException ex)
             {
-                // Communication and timeout errors are reported through the return value 0 and
-                // error text instead of an exception, which lets InicializaServer continue.
+                // Communication and timeout errors are reported through the return value 1 and
+                // error text instead of an exception, so InicializaServer stops with that text.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

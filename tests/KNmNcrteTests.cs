@@ -106,11 +106,11 @@ public class KNmNcrteTests : IDisposable
     }
 
     [Fact]
-    public void ProgramLogin_LostConnection_ReturnsZeroWithErrorText()
+    public void ProgramLogin_LostConnection_ReturnsOneWithErrorText()
     {
         Assert.Equal(0, Login("ana"));
         host.Close();
-        Assert.Equal(0, Login("ana"));
+        Assert.Equal(1, Login("ana"));
         Assert.False(string.IsNullOrEmpty(error));
     }
 
