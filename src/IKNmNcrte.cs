@@ -11,7 +11,7 @@ namespace KNmNcrteBD
     [Guid("5F80D2D7-84B3-43C8-AED7-6CDFE948C8BC")]
     public interface IKNmNcrte
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String host, String port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

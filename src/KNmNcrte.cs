@@ -34,7 +34,7 @@ namespace KNmNcrteBD
         /// </summary>
         System.Object g_data_in;
         System.Object g_data_out;
-        String g_Txterror, g_valueA, g_valueB;
+        String g_Txterror, g_host, g_port;
         public KNmNcrte()
         {
         }
@@ -48,21 +48,21 @@ namespace KNmNcrteBD
         {
             // Reconnect uses the address values stored by the last Set_Appserver call, so
             // Set_Appserver must have run at least once before any retry path can work.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1, which ProgramLogin also returns on communication or timeout
             // errors, aborts the reconnect with the error text; any other value lets the caller
             // go on and retry the call.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new COMException(g_Txterror); }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String host, String port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null) { ((IClientChannel)com).Abort(); }
             // The service contract requires a session, so a new channel starts a new server
             // session that needs ProgramLogin before data calls.
-            var serviceWrapper = new ServiceWrapper<IKNmNcrteWCF>(valueA, valueB);
+            var serviceWrapper = new ServiceWrapper<IKNmNcrteWCF>(host, port);
             com = serviceWrapper.Channel;
         }
 
