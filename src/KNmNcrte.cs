@@ -62,8 +62,7 @@ namespace KNmNcrteBD
             if (com != null) { ((IClientChannel)com).Abort(); }
             // The service contract requires a session, so a new channel starts a new server
             // session that needs ProgramLogin before data calls.
-            var serviceWrapper = new ServiceWrapper<IKNmNcrteWCF>(host, port);
-            com = serviceWrapper.Channel;
+            com = new ServiceWrapper<IKNmNcrteWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -115,7 +114,7 @@ namespace KNmNcrteBD
             if (Params is DBNull) { Params = ""; };
             object[] aParams;
             // The service takes object[]; a scalar value is wrapped, e.g. 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 aParams = (object[])Params;
             }
@@ -381,8 +380,7 @@ namespace KNmNcrteBD
         {
             try
             {
-                DateTime BuscarFechaServidor = com.BuscarFechaServidor();
-                return BuscarFechaServidor;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -455,8 +453,7 @@ namespace KNmNcrteBD
             try
             {
                 object[] aDataIN = (object[])pDataIN;
-                int GenerarRMT = com.GenerarRMT(aDataIN);
-                return GenerarRMT;
+                return com.GenerarRMT(aDataIN);
             }
             catch (FaultException ex)
             {
